@@ -45,7 +45,13 @@ public class ProgramTests
         }
     }
 
-    private static object ProductValue(string name) => Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + ProductKey, name, null);
+    private static object ProductValue(string name)
+    {
+        using (var key = Registry.LocalMachine.OpenSubKey(ProductKey))
+        {
+            return key.GetValue(name);
+        }
+    }
 
     private static void WaitForLog(string text) => Model.PollingHelper.Wait(30000, 100, () => File.Exists(Model.Paths.ApplicationLogFile) && File.ReadAllText(Model.Paths.ApplicationLogFile).Contains(text));
 
@@ -132,6 +138,7 @@ public class ProgramTests
     public void ServiceStopsItselfOnCorruptConfig()
     {
         File.WriteAllText(Model.Paths.ConfigFile, "<");
+        File.Delete("/tmp/pd-test.lock");
         Run("mono-service", "-l:/tmp/pd-test.lock " + Bin + "PrintDistributorWindowsService.exe");
         WaitForLog("Application thread stopped");
         Assert.Contains("ERROR There is an error in XML document", File.ReadAllText(Model.Paths.ApplicationLogFile));
