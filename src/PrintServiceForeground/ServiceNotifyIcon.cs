@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 
@@ -31,7 +30,7 @@ namespace ForegroundService
 				Text = "Print Distributor Service",
 				ContextMenu = contextMenu,
 				Visible = true,
-				Icon = Icon.FromHandle(ForegroundService.Properties.Resources.pdicon.Handle)
+				Icon = Properties.Resources.pdicon
 			};
 
 			showMenuItem.Click += OnShowMenu;
