@@ -17,24 +17,19 @@ namespace ForegroundService
 		[STAThread]
 		static void Main()
 		{
-			ApplicationThread thread;
-			Mutex mutex;
-
 			try
 			{
 				// If the windows service version is installed, the desktop service must not start.
 				if (WindowsServiceInstaller.IsServiceInstalled())
 					return;
 
-				bool mutexNeedsRelease;
-
-				using (mutex = new Mutex(true, "Global\\com.alrinix.printdistributorng.foreground-service", out mutexNeedsRelease))
+				using (new Mutex(true, "Global\\com.alrinix.printdistributorng.foreground-service", out bool mutexNeedsRelease))
 				{
 					if (mutexNeedsRelease)
 					{
 						using (new ServiceNotifyIcon())
 						{
-							thread = new ApplicationThread() { OnStopAction = () => Application.Exit() };
+							ApplicationThread thread = new ApplicationThread() { OnStopAction = () => Application.Exit() };
 							Application.Run(CreateHiddenForm());
 							thread.Stop();
 
